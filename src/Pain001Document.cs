@@ -47,16 +47,17 @@ namespace ISO20022
         }
 
         /// <summary>
-        /// The file is written by XmlSerializer with StreamWriter's default encoding. If
-        /// serialization throws, the writer is left unclosed.
+        /// The file is written by XmlSerializer with StreamWriter's default encoding. The writer is
+        /// closed even if serialization throws.
         /// </summary>
         public void SaveToFile(string filename)
         {
             this._generateXmlModel();
             var serializer = new XmlSerializer(typeof (Document));
-            var streamWriter = new StreamWriter(filename);
-            serializer.Serialize(streamWriter, this._document);
-            streamWriter.Close();
+            using (var streamWriter = new StreamWriter(filename))
+            {
+                serializer.Serialize(streamWriter, this._document);
+            }
         }
 
         private void _generateXmlModel()
