@@ -22,9 +22,9 @@ namespace ISO20022
         {
             this._payer = payer;
             this._now = DateTime.Now;
-            // Truncates to whole seconds (10,000,000 ticks per second) so CreDtTm carries no
-            // fraction and matches the second-level message id.
-            this._now = this._now.AddTicks(-(this._now.Ticks % 10000000L));
+            // Truncates to whole seconds so CreDtTm carries no fraction and matches the
+            // second-level message id.
+            this._now = this._now.AddTicks(-(this._now.Ticks % TimeSpan.TicksPerSecond));
         }
 
         /// <summary>
