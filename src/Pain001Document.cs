@@ -126,7 +126,7 @@ namespace ISO20022
                         // stay unique within the file.
                         betnr++;
                     }
-                    paymentsBatchModels.Add(this._cretePaymentBatchModel(paymentGroup.Key.Date,
+                    paymentsBatchModels.Add(this._createPaymentBatchModel(paymentGroup.Key.Date,
                         creditTransferTransactionInformation10s.ToArray(), paymentGroup.Key.PmtMtdISO, pmtInfNr));
                     pmtInfNr++;
                 }
@@ -137,7 +137,7 @@ namespace ISO20022
                 foreach (var payment in this._payments)
                 {
                     var creditTransferTransactionInformation10 = this._createOnePayment(betnr, payment);
-                    paymentsBatchModels.Add(this._cretePaymentBatchModel(payment.Betaldatum,
+                    paymentsBatchModels.Add(this._createPaymentBatchModel(payment.Betaldatum,
                         new[] {creditTransferTransactionInformation10}, payment.PaymentMethodISO, pmtInfNr));
                     betnr++;
                     pmtInfNr++;
@@ -207,7 +207,7 @@ namespace ISO20022
             return creditTransferTransactionInformation10;
         }
 
-        private PaymentInstructionInformation3 _cretePaymentBatchModel(DateTime betdat,
+        private PaymentInstructionInformation3 _createPaymentBatchModel(DateTime betdat,
             CreditTransferTransactionInformation10[] payments, PaymentMethod3Code pmtMtd, int pmtInfNr)
         {
             // Service level NURG and category SUPP mark every batch as a normal-priority supplier

@@ -79,16 +79,16 @@ namespace ISO20022
         public string HämtaBetrefFakturorSomText(int maxLängd)
         {
             var fak = from x in BetrefFakturor select x.ToString();
-            var strikeFak = string.Join(", ", fak);
+            var fakturorSomText = string.Join(", ", fak);
             // Cuts the text so it, including the trailing "... m.fl.", fits maxLängd. For example,
             // with 70 the text keeps 61 characters plus the 9-character suffix. maxLängd must be
             // at least 9.
-            if (strikeFak.Length > maxLängd)
+            if (fakturorSomText.Length > maxLängd)
             {
                 string endString = "... m.fl.";
-                strikeFak = strikeFak.Substring(0, maxLängd - endString.Length) + endString;
+                fakturorSomText = fakturorSomText.Substring(0, maxLängd - endString.Length) + endString;
             }
-            return strikeFak;
+            return fakturorSomText;
         }
 
         public decimal Belopp => BetrefFakturor.Sum(x => x.Belopp);
