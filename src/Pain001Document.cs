@@ -136,9 +136,8 @@ namespace ISO20022
                 var pmtInfNr = 1; // PmtInfId
                 foreach (var payment in this._payments)
                 {
-                    var creditTransferTransactionInformation10 = this._createOnePayment(betnr, payment);
                     paymentsBatchModels.Add(this._createPaymentBatchModel(payment.Betaldatum,
-                        new[] {creditTransferTransactionInformation10}, payment.PaymentMethodISO, pmtInfNr));
+                        new[] {this._createOnePayment(betnr, payment)}, payment.PaymentMethodISO, pmtInfNr));
                     betnr++;
                     pmtInfNr++;
                 }
@@ -153,7 +152,6 @@ namespace ISO20022
         /// </summary>
         private CreditTransferTransactionInformation10 _createOnePayment(int betnr, Payment payment)
         {
-            var remittanceInformation5 = this._remittanceInfo(payment);
             var creditTransferTransactionInformation10 = new CreditTransferTransactionInformation10
             {
                 PmtId = new PaymentIdentification1
@@ -171,7 +169,7 @@ namespace ISO20022
                         Value = payment.Belopp.ToString("0.00", CultureInfo.InvariantCulture)
                     }
                 },
-                RmtInf = remittanceInformation5,
+                RmtInf = this._remittanceInfo(payment),
                 Cdtr = new PartyIdentification32()
                 {
                     Nm = payment.TillName,
@@ -280,8 +278,6 @@ namespace ISO20022
 
         private RemittanceInformation5 _remittanceInfo(Payment payment)
         {
-            RemittanceInformation5 remittanceInformation5;
-
             // When there is a credit note, SEB to plusgiro and Lansforsakringar receive one
             // unstructured text line of at most 70 or 140 characters instead of the structured
             // lines.
@@ -292,11 +288,10 @@ namespace ISO20022
                     this._payer.PayerBank == PayerBankEnum.Lansforsakringar)
                 {
                     var maxLängd = _payer.PayerBank == PayerBankEnum.Lansforsakringar ? 70 : 140;
-                    remittanceInformation5 = new RemittanceInformation5
+                    return new RemittanceInformation5
                     {
                         Ustrd = new[] {payment.HämtaBetrefFakturorSomText(maxLängd)}
                     };
-                    return remittanceInformation5;
                 }
             }
 
@@ -350,12 +345,10 @@ namespace ISO20022
                 });
             }
 
-            remittanceInformation5 = new RemittanceInformation5
+            return new RemittanceInformation5
             {
                 Strd = structuredRemittanceInformation7s.ToArray()
             };
-
-            return remittanceInformation5;
         }
 
         /// <summary>
@@ -373,7 +366,7 @@ namespace ISO20022
                     {
                         Item = girokontoTypISO,
                         ItemElementName =
-                            girokontoTypISO == "BBAN" | bgnrSomKod
+                            girokontoTypISO == "BBAN" || bgnrSomKod
                                 ? ItemChoiceType7.Cd
                                 : ItemChoiceType7.Prtry
                     }
@@ -461,7 +454,7 @@ namespace ISO20022
                 case PayerBankEnum.Handelsbanken:
                 case PayerBankEnum.DanskeBank:
                 case PayerBankEnum.Lansforsakringar:
-                    if (!harOrt) return default(PostalAddress6);
+                    if (!harOrt) return null;
                     return new PostalAddress6
                     {
                         PstCd = cd,
